@@ -52,7 +52,7 @@ namespace TaiwuBeautyBase
         public readonly short Charm;
         /// <summary>
         /// Always three entries in Big, Normal, Small order, already combined with the config
-        /// file's directory.
+        /// file's directory; a size not given is null.
         /// </summary>
         public readonly string[] ImagePath;
 
@@ -168,9 +168,8 @@ namespace TaiwuBeautyBase
                     imagePathTable.Get("Small", out smallImage);
                     imagePath[2] = smallImage;
                 }
-                // A missing size becomes the path segment "UNK" so every slot still holds a
-                // string.
-                string[] imageFullPath = imagePath.Select(path => Path.Combine(file.Directory?.FullName ?? "/", path ?? "UNK")).ToArray();
+                // A missing size stays null, so that the sprite loader reuses the last image.
+                string[] imageFullPath = imagePath.Select(path => path == null ? null : Path.Combine(file.Directory?.FullName ?? "/", path)).ToArray();
 
                 yield return new PackageConfig(
                     type,

@@ -22,6 +22,11 @@ namespace TaiwuBeautyBase
         }
     }
 
+    internal static class StringExt
+    {
+        public static bool IsNullOrEmpty(this string str) => string.IsNullOrEmpty(str);
+    }
+
     internal static class RangeListExt
     {
         /// <summary>
