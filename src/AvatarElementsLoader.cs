@@ -125,6 +125,7 @@ namespace TaiwuBeautyBase
                 uint templateId = pair.Key;
                 PackageConfig config = pair.Value;
                 bool createItemFlag = false;
+                short? sharedId = null;
                 foreach (int groupId in config.Group)
                 {
                     var group = avatarGroupList.Find(g => g.Id == groupId);
@@ -136,22 +137,21 @@ namespace TaiwuBeautyBase
                     }
                     else
                     {
-                        // Throws if a group or type in the config has no base elements to derive
-                        // free ids from.
-                        List<RangeInt> avaliableList = idAvaliableDict[(byte)groupId][config.Type];
-                        elementId = avaliableList.PopNext();
+                        // One id free in every group of the package is taken at its first group, so
+                        // each group shows the same slot. Throws if a group or type in the config has
+                        // no base elements to derive free ids from.
+                        elementId = sharedId ??= config.Group.Select(g => idAvaliableDict[(byte)g][config.Type]).ToList().PopCommon();
                         if (config.Type == EAvatarElementsType.Cloth && config.WholeCloth)
                         {
-                            // A whole cloth also consumes the matching Decoration and WhiteHair
-                            // ids so those slots stay paired with the cloth id.
-                            idAvaliableDict[(byte)groupId][EAvatarElementsType.Decoration].PopNext();
-                            idAvaliableDict[(byte)groupId][EAvatarElementsType.WhiteHair].PopNext();
+                            // A whole cloth also reserves the Decoration and WhiteHair ids equal to
+                            // its own so those slots stay paired with the cloth id.
+                            idAvaliableDict[(byte)groupId][EAvatarElementsType.Decoration].Reserve(elementId);
+                            idAvaliableDict[(byte)groupId][EAvatarElementsType.WhiteHair].Reserve(elementId);
                         }
                     }
 
-                    // Only one item is made per package, using the element id from its first group
-                    // as DisplayId; the same slot must therefore be the same id in every group for
-                    // the item to look right everywhere.
+                    // Only one item is made per package; its DisplayId is the element id that all
+                    // its groups share.
                     if (config.Type == EAvatarElementsType.Cloth && config.Replace is null && !createItemFlag)
                     {
                         var attr = config.ClothingAttr;

@@ -1,5 +1,6 @@
 using GameData.Domains;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace TaiwuBeautyBase
@@ -48,6 +49,35 @@ namespace TaiwuBeautyBase
                 list.RemoveAt(0);
             }
             return val;
+        }
+
+        /// <summary>
+        /// Takes the lowest id that is free in every list out of each of them. Example: [3, length 2]
+        /// and [4, length 5] yield 4. Throws when no id is free in all of them.
+        /// </summary>
+        public static short PopCommon(this List<List<RangeInt>> lists)
+        {
+            short val = (short)lists[0].SelectMany(range => Enumerable.Range(range.start, range.length))
+                .First(id => lists.All(list => list.Exists(range => range.start <= id && id < range.start + range.length)));
+            lists.ForEach(list => list.Reserve(val));
+            return val;
+        }
+
+        /// <summary>
+        /// Takes the given id out of its free range, splitting the range around it; an id that is not
+        /// free is left alone. Example: reserving 4 in [3, length 3] leaves [3, length 1] and [5, length 1].
+        /// </summary>
+        public static void Reserve(this List<RangeInt> list, short id)
+        {
+            int index = list.FindIndex(range => range.start <= id && id < range.start + range.length);
+            if (index < 0)
+            {
+                return;
+            }
+            RangeInt range = list[index];
+            list[index] = new RangeInt(id + 1, range.start + range.length - id - 1);
+            list.Insert(index, new RangeInt(range.start, id - range.start));
+            list.RemoveAll(item => item.length < 1);
         }
     }
 }

@@ -141,12 +141,12 @@ public class PluginTests : IDisposable
     {
         _manager.InitModAvatar();
 
-        // Group 1 has Cloth 1, 2, 5: the whole cloth and the shirt fill the gap; group 2 has Cloth 1, 2, 3: above the highest.
-        // The whole cloth also uses up Decoration 2 and WhiteHair 3 in group 1, and Decoration 4 in group 2.
+        // Cloth 4 is the lowest id free in group 1 (1, 2, 5) and group 2 (1, 2, 3), so the whole cloth takes it in both
+        // and reserves Decoration 4 and WhiteHair 4; the shirt fills Cloth 3 in group 1.
         var expected = new (int Group, EAvatarElementsType Type, short Id, uint TemplateId)[]
         {
-            (1, Cloth, 3, _base + 2), (2, Cloth, 4, _base + 2), (1, Cloth, 4, _base + 3), (2, Cloth, 2, _base + 4),
-            (1, Decoration, 4, _base + 6), (2, Decoration, 5, _base + 6), (1, WhiteHair, 4, _base + 7),
+            (1, Cloth, 4, _base + 2), (2, Cloth, 4, _base + 2), (1, Cloth, 3, _base + 3), (2, Cloth, 2, _base + 4),
+            (1, Decoration, 5, _base + 6), (2, Decoration, 5, _base + 6), (1, WhiteHair, 3, _base + 7),
         };
         foreach (var (group, type, id, templateId) in expected)
         {
@@ -163,9 +163,10 @@ public class PluginTests : IDisposable
 
         Assert.Equal(before + 2, Clothing.Instance.Count);
         var robe = Clothing.Instance[before];
-        Assert.Equal(((short)before, "Phoenix Robe", "icon_robe", "Covers the whole figure.", (short)3),
+        Assert.Equal(((short)before, "Phoenix Robe", "icon_robe", "Covers the whole figure.", (short)4),
             (robe.TemplateId, robe.Name, robe.Icon, robe.Desc, robe.DisplayId));
-        Assert.Equal(("Linen Shirt", (short)4), (Clothing.Instance[before + 1].Name, Clothing.Instance[before + 1].DisplayId));
+        Assert.All(new[] { 1, 2 }, group => Assert.Equal(_base + 2, _manager.GetAsset(group, Cloth, robe.DisplayId).Config.TemplateId));
+        Assert.Equal(("Linen Shirt", (short)3), (Clothing.Instance[before + 1].Name, Clothing.Instance[before + 1].DisplayId));
     }
 
     [Fact]
@@ -173,9 +174,9 @@ public class PluginTests : IDisposable
     {
         _manager.InitModAvatar();
 
-        var sprites = Enum.GetValues<AvatarSize>().Select(size => _manager.GetSprite(1, Cloth, (int)size, 3)).ToArray();
+        var sprites = Enum.GetValues<AvatarSize>().Select(size => _manager.GetSprite(1, Cloth, (int)size, 4)).ToArray();
         Assert.Equal([(80, 160), (40, 80), (20, 40)], sprites.Select(s => (s.texture.width, s.texture.height)));
-        Assert.All(sprites, s => Assert.Equal(("avatar_1_Cloth_3", 100f), (s.name, s.pixelsPerUnit)));
+        Assert.All(sprites, s => Assert.Equal(("avatar_1_Cloth_4", 100f), (s.name, s.pixelsPerUnit)));
         Assert.Null(_manager.GetSprite(1, Cloth, 0, 1));
     }
 
@@ -184,7 +185,7 @@ public class PluginTests : IDisposable
     {
         _manager.InitModAvatar();
 
-        var sprites = Enum.GetValues<AvatarSize>().Select(size => _manager.GetSprite(1, Cloth, (int)size, 4)).ToArray();
+        var sprites = Enum.GetValues<AvatarSize>().Select(size => _manager.GetSprite(1, Cloth, (int)size, 3)).ToArray();
         Assert.Equal([100f, 200f, 400f], sprites.Select(s => s.pixelsPerUnit));
         Assert.All(sprites, s => Assert.Equal((64, 96), (s.texture.width, s.texture.height)));
     }
@@ -193,10 +194,10 @@ public class PluginTests : IDisposable
     public void SpritesAreCachedPerTemplateId()
     {
         _manager.InitModAvatar();
-        var sprite = _manager.GetSprite(1, Cloth, 0, 3);
+        var sprite = _manager.GetSprite(1, Cloth, 0, 4);
         _manager.InitModAvatar();
 
-        Assert.Same(sprite, _manager.GetSprite(1, Cloth, 0, 3));
+        Assert.Same(sprite, _manager.GetSprite(1, Cloth, 0, 4));
         Assert.Same(sprite, _manager.GetSprite(2, Cloth, 0, 4));
     }
 
@@ -204,14 +205,14 @@ public class PluginTests : IDisposable
     public void AWholeClothIsDrawnAloneWithBodyMovedByItsScaledOffset()
     {
         _manager.InitModAvatar();
-        var avatar = new Avatar(new AvatarData { AvatarId = 1, ClothDisplayId = 4 }, AvatarSize.Small);
+        var avatar = new Avatar(new AvatarData { AvatarId = 1, ClothDisplayId = 3 }, AvatarSize.Small);
         avatar.UpdateCloth();
-        avatar.Data.ClothDisplayId = 3;
+        avatar.Data.ClothDisplayId = 4;
         avatar.UpdateCloth();
 
         var body = avatar.CGet<UnityEngine.RectTransform>("Body").localPosition;
         Assert.Equal((10f, -5f), (body.x, body.y));
-        Assert.Same(_manager.GetSprite(1, Cloth, (int)AvatarSize.Small, 3), avatar.CGet<CImage>("Cloth").sprite);
+        Assert.Same(_manager.GetSprite(1, Cloth, (int)AvatarSize.Small, 4), avatar.CGet<CImage>("Cloth").sprite);
         Assert.Equal(["Cloth"], Shown(avatar));
     }
 
@@ -219,7 +220,7 @@ public class PluginTests : IDisposable
     public void FaceAndHairStayHiddenUnderADisableOthersClothUntilAnOrdinaryCloth()
     {
         _manager.InitModAvatar();
-        var avatar = new Avatar(new AvatarData { AvatarId = 1, ClothDisplayId = 3 }, AvatarSize.Big);
+        var avatar = new Avatar(new AvatarData { AvatarId = 1, ClothDisplayId = 4 }, AvatarSize.Big);
         avatar.UpdateCloth();
         foreach (var part in FaceParts)
         {

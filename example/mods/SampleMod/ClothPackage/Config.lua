@@ -1,6 +1,6 @@
 -- Sample costume packages: a whole cloth that hides the face and hair, an ordinary cloth
 -- with only its Big image, a cloth that replaces base cloth 2, and two parts
--- that take the ids left after the whole cloth has used up its Decoration and WhiteHair ids.
+-- that take the ids left after the whole cloth has reserved its Decoration and WhiteHair ids.
 return {
     {
         Type = "Cloth", Group = { 1, 2 }, Offset = { 40, 20 }, SpriteSize = { 512, 1024 },
