@@ -49,40 +49,40 @@ internal static class AvatarModAssetLoader
 
         GLog.TagLog("ModAvatarAssetLoader", $"Load sprite at {config.ImagePath[0]}");
         
-        var bytesBase = File.ReadAllBytes(config.ImagePath[0]);
-        var texBase = new Texture2D(1000,1000);
-        texBase.LoadImage(bytesBase);
+        var bytesBig = File.ReadAllBytes(config.ImagePath[0]);
+        var texture = new Texture2D(1000,1000);
+        texture.LoadImage(bytesBig);
         var scale = 100;
-        var spriteBase = Sprite.Create(texBase, new Rect(0, 0, texBase.width, texBase.height), 0.5f * Vector2.one, scale);
-        spriteBase.name = avatarAsset.Config.NameOrPath;
+        var spriteBig = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), 0.5f * Vector2.one, scale);
+        spriteBig.name = avatarAsset.Config.NameOrPath;
         
-        // Without a color file the base texture is reused at pixels-per-unit 200, drawing it half
+        // Without a Normal image the Big texture is reused at pixels-per-unit 200, drawing it half
         // as large.
         scale = 200;
         if (!config.ImagePath[1].IsNullOrEmpty())
         {
             scale = 100;
-            var bytesColor = File.ReadAllBytes(config.ImagePath[1]);
-            texBase = new Texture2D(1000,1000);
-            texBase.LoadImage(bytesColor);
+            var bytesNormal = File.ReadAllBytes(config.ImagePath[1]);
+            texture = new Texture2D(1000,1000);
+            texture.LoadImage(bytesNormal);
         }
-        var spriteColor = Sprite.Create(texBase, new Rect(0, 0, texBase.width, texBase.height), 0.5f * Vector2.one, scale);
-        spriteColor.name = avatarAsset.Config.NameOrPath;
+        var spriteNormal = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), 0.5f * Vector2.one, scale);
+        spriteNormal.name = avatarAsset.Config.NameOrPath;
         
-        // Without a hair file the latest texture is reused at 400, so a missing slot never leaves
+        // Without a Small image the latest texture is reused at 400, so a missing slot never leaves
         // a null sprite.
         scale = 400;
         if (!config.ImagePath[2].IsNullOrEmpty())
         {
             scale = 100;
-            var bytesHair = File.ReadAllBytes(config.ImagePath[2]);
-            texBase = new Texture2D(1000,1000);
-            texBase.LoadImage(bytesHair);
+            var bytesSmall = File.ReadAllBytes(config.ImagePath[2]);
+            texture = new Texture2D(1000,1000);
+            texture.LoadImage(bytesSmall);
         }
-        var spriteHair = Sprite.Create(texBase, new Rect(0, 0, texBase.width, texBase.height), 0.5f * Vector2.one, scale);
-        spriteHair.name = avatarAsset.Config.NameOrPath;
+        var spriteSmall = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), 0.5f * Vector2.one, scale);
+        spriteSmall.name = avatarAsset.Config.NameOrPath;
 
-        sprites = [spriteBase ,spriteColor ,spriteHair];
+        sprites = [spriteBig ,spriteNormal ,spriteSmall];
         // Reached only on a cache miss, so Add cannot meet a duplicate key.
         Cache.Add(templateId, sprites);
         avatarAsset.Sprites = sprites;
