@@ -36,10 +36,10 @@ namespace TaiwuBeautyBase
                 ModInfo modInfo = ModManager.GetModInfo(modId);
                 string modPath = ModManager.GetModPath(modInfo);
                 GLog.Log("Walk in " + modInfo.Title);
-                var beautyDir = new DirectoryInfo(modPath);
+                var modDir = new DirectoryInfo(modPath);
                 DirectoryInfo packageDir;
                 // Mods without exactly one ClothPackage folder are skipped.
-                if (!beautyDir.GetDirectories("ClothPackage").TryGetFirst(out packageDir))
+                if (!modDir.GetDirectories("ClothPackage").TryGetFirst(out packageDir))
                 {
                     continue;
                 }
@@ -67,10 +67,10 @@ namespace TaiwuBeautyBase
         /// </summary>
         private static Dictionary<byte, Dictionary<EAvatarElementsType, List<RangeInt>>> CollectAvailableElementIds()
         {
-            var groupDict = from item in Config.AvatarElements.Instance
+            var avatarGroups = from item in Config.AvatarElements.Instance
                             group item by item.AvatarId;
             var resultDict = new Dictionary<byte, Dictionary<EAvatarElementsType, List<RangeInt>>>();
-            foreach (var idGroup in groupDict)
+            foreach (var idGroup in avatarGroups)
             {
                 if (!resultDict.ContainsKey(idGroup.Key))
                 {
@@ -83,20 +83,20 @@ namespace TaiwuBeautyBase
                     // Sorting lets the walk below find gaps between consecutive ids.
                     var idList = typeGroup.Select(item => item.ElementId).ToList();
                     idList.Sort();
-                    short first = idList[0];
-                    var avaliableList = new List<RangeInt>();
+                    short previous = idList[0];
+                    var availableList = new List<RangeInt>();
                     // short.MaxValue is appended as a sentinel so the space above the highest used
                     // id also becomes a free range. Example: ids 1,2,5 give free ranges [3,2] and
                     // [6, up to 32766].
                     foreach (short item in idList.Skip(1).Concat(new short[] { short.MaxValue }))
                     {
-                        if (item - first > 1)
+                        if (item - previous > 1)
                         {
-                            avaliableList.Add(new RangeInt(first + 1, item - first - 1));
+                            availableList.Add(new RangeInt(previous + 1, item - previous - 1));
                         }
-                        first = item;
+                        previous = item;
                     }
-                    typeDict.Add(typeGroup.Key, avaliableList);
+                    typeDict.Add(typeGroup.Key, availableList);
                 }
             }
             return resultDict;
@@ -118,7 +118,7 @@ namespace TaiwuBeautyBase
             // Configs are loaded here, once the game's clothing list exists, so item template ids
             // follow its current count.
             PackageConfigs = LoadConfigFromAllEnabledPackage();
-            var idAvaliableDict = CollectAvailableElementIds();
+            var idAvailableDict = CollectAvailableElementIds();
 
             foreach (var pair in PackageConfigs)
             {
@@ -126,7 +126,7 @@ namespace TaiwuBeautyBase
                 PackageConfig config = pair.Value;
                 bool createItemFlag = false;
                 short? sharedId = null;
-                foreach (int groupId in config.Group)
+                foreach (byte groupId in config.Group)
                 {
                     var group = avatarGroupList.Find(g => g.Id == groupId);
 
@@ -140,13 +140,13 @@ namespace TaiwuBeautyBase
                         // One id free in every group of the package is taken at its first group, so
                         // each group shows the same slot. Throws if a group or type in the config has
                         // no base elements to derive free ids from.
-                        elementId = sharedId ??= config.Group.Select(g => idAvaliableDict[(byte)g][config.Type]).ToList().PopCommon();
+                        elementId = sharedId ??= config.Group.Select(g => idAvailableDict[g][config.Type]).ToList().PopCommon();
                         if (config.Type == EAvatarElementsType.Cloth && config.WholeCloth)
                         {
                             // A whole cloth also reserves the Decoration and WhiteHair ids equal to
                             // its own so those slots stay paired with the cloth id.
-                            idAvaliableDict[(byte)groupId][EAvatarElementsType.Decoration].Reserve(elementId);
-                            idAvaliableDict[(byte)groupId][EAvatarElementsType.WhiteHair].Reserve(elementId);
+                            idAvailableDict[groupId][EAvatarElementsType.Decoration].Reserve(elementId);
+                            idAvailableDict[groupId][EAvatarElementsType.WhiteHair].Reserve(elementId);
                         }
                     }
 
