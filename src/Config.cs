@@ -152,21 +152,15 @@ namespace TaiwuBeautyBase
                 string[] imagePath = new string[3];
                 if (imagePathTable.ContainsKey("Big"))
                 {
-                    string bigImage;
-                    imagePathTable.Get("Big", out bigImage);
-                    imagePath[0] = bigImage;
+                    imagePathTable.Get("Big", out imagePath[0]);
                 }
                 if (imagePathTable.ContainsKey("Normal"))
                 {
-                    string normalImage;
-                    imagePathTable.Get("Normal", out normalImage);
-                    imagePath[1] = normalImage;
+                    imagePathTable.Get("Normal", out imagePath[1]);
                 }
                 if (imagePathTable.ContainsKey("Small"))
                 {
-                    string smallImage;
-                    imagePathTable.Get("Small", out smallImage);
-                    imagePath[2] = smallImage;
+                    imagePathTable.Get("Small", out imagePath[2]);
                 }
                 // A missing size stays null, so that the sprite loader reuses the last image.
                 string[] imageFullPath = imagePath.Select(path => path == null ? null : Path.Combine(file.Directory?.FullName ?? "/", path)).ToArray();
