@@ -39,13 +39,13 @@ namespace TaiwuBeautyBase
                 var modDir = new DirectoryInfo(modPath);
                 DirectoryInfo packageDir;
                 // Mods without exactly one ClothPackage folder are skipped.
-                if (!modDir.GetDirectories("ClothPackage").TryGetFirst(out packageDir))
+                if (!modDir.GetDirectories("ClothPackage").TryGetSingle(out packageDir))
                 {
                     continue;
                 }
                 GLog.TagLog("ElementsLoader", $"Load from {modInfo.Title}");
                 FileInfo configFile;
-                if (!packageDir.GetFiles("Config.lua").TryGetFirst(out configFile))
+                if (!packageDir.GetFiles("Config.lua").TryGetSingle(out configFile))
                 {
                     GLog.TagWarn("TaiwuBeauty", "Missing Config.lua");
                     continue;

@@ -84,7 +84,7 @@ namespace TaiwuBeautyBase
         public static IEnumerable<PackageConfig> LoadFrom(FileInfo file)
         {
             // The script must return exactly one value, the list of package tables.
-            if (!LuaGame.Instance.DoString(File.ReadAllText(file.FullName)).TryGetFirst(out var tableObj))
+            if (!LuaGame.Instance.DoString(File.ReadAllText(file.FullName)).TryGetSingle(out var tableObj))
             {
                 throw new Exception("Failed to load Config.lua");
             }

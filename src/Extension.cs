@@ -11,7 +11,7 @@ namespace TaiwuBeautyBase
         /// Succeeds only when the array holds exactly one element; both empty and multiple matches
         /// return false with the default value.
         /// </summary>
-        public static bool TryGetFirst<T>(this T[] arr, out T val)
+        public static bool TryGetSingle<T>(this T[] arr, out T val)
         {
             if (arr.Length == 1)
             {
