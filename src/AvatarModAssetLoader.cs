@@ -52,34 +52,34 @@ internal static class AvatarModAssetLoader
         var bytesBig = File.ReadAllBytes(config.ImagePath[0]);
         var texture = new Texture2D(1000,1000);
         texture.LoadImage(bytesBig);
-        var scale = 100;
-        var spriteBig = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), 0.5f * Vector2.one, scale);
+        var pixelsPerUnit = 100;
+        var spriteBig = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), 0.5f * Vector2.one, pixelsPerUnit);
         spriteBig.name = avatarAsset.Config.NameOrPath;
         
         // Without a Normal image the Big texture is reused at pixels-per-unit 200, drawing it half
         // as large.
-        scale = 200;
+        pixelsPerUnit = 200;
         if (!config.ImagePath[1].IsNullOrEmpty())
         {
-            scale = 100;
+            pixelsPerUnit = 100;
             var bytesNormal = File.ReadAllBytes(config.ImagePath[1]);
             texture = new Texture2D(1000,1000);
             texture.LoadImage(bytesNormal);
         }
-        var spriteNormal = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), 0.5f * Vector2.one, scale);
+        var spriteNormal = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), 0.5f * Vector2.one, pixelsPerUnit);
         spriteNormal.name = avatarAsset.Config.NameOrPath;
         
         // Without a Small image the latest texture is reused at 400, so a missing slot never leaves
         // a null sprite.
-        scale = 400;
+        pixelsPerUnit = 400;
         if (!config.ImagePath[2].IsNullOrEmpty())
         {
-            scale = 100;
+            pixelsPerUnit = 100;
             var bytesSmall = File.ReadAllBytes(config.ImagePath[2]);
             texture = new Texture2D(1000,1000);
             texture.LoadImage(bytesSmall);
         }
-        var spriteSmall = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), 0.5f * Vector2.one, scale);
+        var spriteSmall = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), 0.5f * Vector2.one, pixelsPerUnit);
         spriteSmall.name = avatarAsset.Config.NameOrPath;
 
         sprites = [spriteBig ,spriteNormal ,spriteSmall];
