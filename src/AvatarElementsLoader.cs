@@ -194,7 +194,7 @@ namespace TaiwuBeautyBase
                     // The sprite name follows avatar_group_type_id, matching the element's group,
                     // type and slot.
                     string name = $"avatar_{group.Id}_{Enum.GetName(typeof(EAvatarElementsType), config.Type)}_{elementId}";
-                    var avatar = AvatarElementsItemX.New(
+                    var element = AvatarElementsItemX.New(
                         templateId,
                         group.Id,
                         config.Type,
@@ -215,7 +215,7 @@ namespace TaiwuBeautyBase
                         false,
                         null
                     );
-                    group.Add(new AvatarAsset(avatar, true));
+                    group.Add(new AvatarAsset(element, true));
                 }
             }
         }
